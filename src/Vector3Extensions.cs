@@ -11,7 +11,7 @@ namespace Bowser.RCVehicle
             return Quaternion.AngleAxis(angle, axis) * vector;
         }
 
-        public static Vector3 HermiteLerp(Vector3 a, Vector3 b, float t)
+        public static Vector3 HermiteLerp(this Vector3 a, Vector3 b, float t)
         {
             return Vector3.Lerp(a, b, t * t * (3f - 2f * t));
         }

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Bowser.Repulsion
+{
+    /// <summary>
+    /// The repulsion between the boats of a scene.
+    /// </summary>
+    public class RepulsionData : MonoBehaviour
+    {
+    }
+}
