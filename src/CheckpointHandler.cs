@@ -406,8 +406,8 @@ namespace Bowser.RCVehicle
                             isCheckpointCleared[i] = false;
                             isCheckpointActive[i] = false;
                             UpdateCheckpoint(i);
-                            triggerHandler.OnPassedFinishline(checkpoint.transform.position);
                         }
+                        triggerHandler.OnPassedFinishline(checkpoint.transform.position);
 
                         if (boatFeatureData.raceInfo.raceState == RaceState.Running)
                         {
