@@ -218,12 +218,8 @@ namespace Bowser.RCVehicle
                 CheckpointEventTimes killEvent = checkpointKillTimes[i];
                 if (killEvent.timestamp - PhotonNetwork.ServerTimestamp <= 0)
                 {
+                    // Also removes this kill time from the list.
                     DeactivateCheckpoint(killEvent.ringIndex, cleared: false, -1);
-
-                    // Fast remove from list.
-                    checkpointKillTimes[i] = checkpointKillTimes[checkpointKillTimes.Count - 1];
-                    checkpointKillTimes.RemoveAt(checkpointKillTimes.Count - 1);
-                    i--;
                     break; // This might lag behind a bit, but this seems the best and most likely to work.
                 }
             }
