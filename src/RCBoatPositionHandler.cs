@@ -192,21 +192,21 @@ namespace Bowser.RCVehicle
         }
 
         /// <summary>
-        /// Exchange sort with the leader first: more laps wins, and on equal laps the higher next
-        /// gate wins. Equal boats never swap, so ties keep their previous order.
+        /// Bubble sort with the leader first: more laps wins, and on equal laps the higher next
+        /// gate wins. Only neighbours swap and equal boats never do, so ties keep their previous order.
         /// </summary>
         public void UpdatePlayerRacePositions()
         {
             for (int i = 0; i < positions.Count; i++)
             {
-                for (int j = i+1; j < positions.Count; j++)
+                for (int j = positions.Count - 1; j > i; j--)
                 {
-                    if (vehicles[positions[j]].lap > vehicles[positions[i]].lap
-                        || (vehicles[positions[j]].lap == vehicles[positions[i]].lap && vehicles[positions[j]].nextGate > vehicles[positions[i]].nextGate))
+                    if (vehicles[positions[j]].lap > vehicles[positions[j - 1]].lap
+                        || (vehicles[positions[j]].lap == vehicles[positions[j - 1]].lap && vehicles[positions[j]].nextGate > vehicles[positions[j - 1]].nextGate))
                     {
                         var temp = positions[j];
-                        positions[j] = positions[i];
-                        positions[i] = temp;
+                        positions[j] = positions[j - 1];
+                        positions[j - 1] = temp;
                     }
                 }
             }
