@@ -188,7 +188,9 @@ namespace Bowser.RCVehicle.Example
                     }
                     else if (boat.physics.myRigidbody.detectCollisions)
                     {
-                        boat.gameObject.SendMessage("OnCollisionEnter", new Collision(scene.pier));
+                        var collision = new Collision(scene.pier);
+                        boat.gameObject.SendMessage("OnCollisionEnter", collision);
+                        boat.gameObject.SendMessage("OnCollisionStay", collision);
                     }
                     break;
                 case "debug" when controllers != null:
@@ -247,7 +249,8 @@ namespace Bowser.RCVehicle.Example
             {
                 var boat = controller.vehicle;
                 PrintBoat(boat.physics, $"{boat.name}: lap {boat.lap} gate {boat.nextGate} points {boat.points} place {(boat.positionTextParent.activeSelf ? boat.positionText.text : "-")}"
-                    + $" {(controller.grabbableData.IsLocallyGrabbed ? "held by you" : controller.grabbableData.IsGrabbed ? "held by another" : "not held")}");
+                    + $" {(controller.grabbableData.IsLocallyGrabbed ? "held by you" : controller.grabbableData.IsGrabbed ? "held by another" : "not held")}"
+                    + (boat.boatRenderer.material.GetInt("_Disabled") == 1 ? " disabled" : ""));
             }
         }
 

@@ -154,6 +154,8 @@ namespace Bowser.RCVehicle.Tests
         {
             using var game = new Game();
             Assert.Contains("Tracking.OnRaceStarted()", game.StartRace("race"));
+            var show = Animator.StringToHash("Show");
+            Assert.All(game.Feature.checkpointsNormalMode, gate => Assert.True(gate.animator.GetBool(show)));
 
             var output = game.Do("gate 1 0");
             Assert.Equal(0, game.Boat(0).nextGate);
@@ -162,7 +164,7 @@ namespace Bowser.RCVehicle.Tests
                 output += game.Do("gate 0 0", "gate 1 0", "gate 2 0", "gate 3 0");
                 Assert.Equal(lap + 1, game.Boat(0).lap);
             }
-            output += game.Do("wait 20");
+            output += game.Do("wait 40");
 
             Assert.Equal(9, Game.Count(output, "OnPassedGate(("));
             Assert.Equal(3, Game.Count(output, "OnPassedFinishline"));
@@ -171,6 +173,7 @@ namespace Bowser.RCVehicle.Tests
             Assert.Contains("Tracking.OnWonRace()", output);
             Assert.Equal(RaceState.Finished, game.Race.raceState);
             Assert.Equal(0, game.Race.winnerBoatIndex);
+            Assert.All(game.Feature.checkpointsNormalMode, gate => Assert.False(gate.animator.GetBool(show)));
         }
 
         [Fact]
