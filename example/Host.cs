@@ -169,11 +169,9 @@ namespace Bowser.RCVehicle.Example
                 case "hover" when controllers != null:
                     Button(1).gameObject.SendMessage("OnHoverChangeText");
                     break;
-                case "gate" when controllers != null:
-                    Enter(scene.feature.checkpointsNormalMode[Index(1, scene.feature.checkpointsNormalMode.Length)].gameObject, controllers[Index(2, controllers.Length)].vehicle);
-                    break;
-                case "ring" when controllers != null:
-                    Enter(scene.feature.checkpointsPointMode[Index(1, scene.feature.checkpointsPointMode.Length)].gameObject, controllers[Index(2, controllers.Length)].vehicle);
+                case "gate" or "ring" when controllers != null:
+                    var checkpoints = Word(0) == "gate" ? scene.feature.checkpointsNormalMode : scene.feature.checkpointsPointMode;
+                    Enter(checkpoints[Index(1, checkpoints.Length)].gameObject, controllers[Index(2, controllers.Length)].vehicle);
                     break;
                 case "bump" when controllers != null:
                     var boat = controllers[Index(1, controllers.Length)].vehicle;
