@@ -164,7 +164,7 @@ namespace Bowser.RCVehicle
                 int spawnTime = PhotonNetwork.ServerTimestamp;
                 for (int i = boatFeatureData.settings.numOfRingsInManyMode - 1 - 1; i >= 0; i--)
                 {
-                    int randomIndex = UnityEngine.Random.Range(0, checkpoints.Length - 1);
+                    int randomIndex = UnityEngine.Random.Range(0, checkpoints.Length);
                     ActivateCheckpointHost(randomIndex, spawnTime);
                 }
             }
@@ -651,7 +651,7 @@ namespace Bowser.RCVehicle
 
                     //
                     // Add time to spawn a new ring.
-                    int randomIndex = UnityEngine.Random.Range(0, checkpoints.Length - 1);
+                    int randomIndex = UnityEngine.Random.Range(0, checkpoints.Length);
                     int spawnTime = PhotonNetwork.ServerTimestamp + settings.timeBetweenRingSpawnMilliseconds;
                     OnNewRingHost(randomIndex, spawnTime);
                 }
@@ -716,7 +716,7 @@ namespace Bowser.RCVehicle
 
             //
             // Add time to spawn a new ring.
-            int randomIndex = UnityEngine.Random.Range(0, checkpoints.Length - 1);
+            int randomIndex = UnityEngine.Random.Range(0, checkpoints.Length);
             int spawnTime = PhotonNetwork.ServerTimestamp + settings.timeBetweenRingSpawnMilliseconds;
             OnNewRingHost(randomIndex, spawnTime);
         }

@@ -195,6 +195,19 @@ namespace Bowser.RCVehicle.Tests
             Assert.Equal(10, game.Boat(0).points);
             Assert.Equal(RaceState.Finished, game.Race.raceState);
             Assert.Equal(0, game.Race.winnerBoatIndex);
+
+            // Any ring, the last one too, can come next.
+            using var endless = new Game();
+            endless.Feature.settings.winAtNumOfPoints = 1000;
+            endless.StartRace("onering");
+            var spawned = new System.Collections.Generic.HashSet<int>();
+            for (var take = 0; take < 60; take++)
+            {
+                var ring = Assert.Single(ShownRings(endless));
+                spawned.Add(ring);
+                endless.Do($"ring {ring} 0", "wait 1020");
+            }
+            Assert.Contains(3, spawned);
         }
 
         internal static int[] ShownRings(Game game) =>
