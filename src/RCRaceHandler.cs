@@ -27,6 +27,7 @@ namespace Bowser.RCVehicle
         // Game data
         private List<RCVehicleData> vehicles;
         private RaceState previousRaceState;
+        private bool finishSentToHost;
 
         /// <summary>
         /// Limits the activation speed.
@@ -189,7 +190,7 @@ namespace Bowser.RCVehicle
                 }
             }
 
-            if (boatFeatureData.raceInfo.myBoatIndex == -1)
+            if (boatFeatureData.raceInfo.myBoatIndex == -1 || finishSentToHost)
             {
                 return;
             }
@@ -203,6 +204,7 @@ namespace Bowser.RCVehicle
                     if (myVehicle.lap >= settings.numOfLaps)
                     {
                         triggerHandler.OnYouWonRace(soundPosition);
+                        finishSentToHost = true;
                         boatFeatureData.photonView.RPC("BowserOnSendFinishRaceToHostRPC", RpcTarget.All, boatFeatureData.raceInfo.myBoatIndex);
                         return;
                     }
@@ -212,6 +214,7 @@ namespace Bowser.RCVehicle
                     if (myVehicle.points >= settings.winAtNumOfPoints)
                     {
                         triggerHandler.OnYouWonRace(soundPosition);
+                        finishSentToHost = true;
                         boatFeatureData.photonView.RPC("BowserOnSendFinishRaceToHostRPC", RpcTarget.All, boatFeatureData.raceInfo.myBoatIndex);
                         return;
                     }
@@ -222,8 +225,22 @@ namespace Bowser.RCVehicle
 
                     if (raceTimeMilliseconds <= 0)
                     {
-                        triggerHandler.OnYouWonRace(soundPosition);
-                        boatFeatureData.photonView.RPC("BowserOnSendFinishRaceToHostRPC", RpcTarget.All, boatFeatureData.raceInfo.myBoatIndex);
+                        // The boat with the most points wins; on equal points each player names their own.
+                        var winnerBoatIndex = boatFeatureData.raceInfo.myBoatIndex;
+                        for (var i = 0; i < vehicles.Count; i++)
+                        {
+                            if (vehicles[i].points > vehicles[winnerBoatIndex].points)
+                            {
+                                winnerBoatIndex = i;
+                            }
+                        }
+
+                        if (winnerBoatIndex == boatFeatureData.raceInfo.myBoatIndex)
+                        {
+                            triggerHandler.OnYouWonRace(soundPosition);
+                        }
+                        finishSentToHost = true;
+                        boatFeatureData.photonView.RPC("BowserOnSendFinishRaceToHostRPC", RpcTarget.All, winnerBoatIndex);
                         return;
                     }
 
@@ -311,6 +328,7 @@ namespace Bowser.RCVehicle
             triggerHandler.OnStartMusic(controllers[0].transform);
 
             boatFeatureData.raceInfo.raceTimeHasBeenSet = false;
+            finishSentToHost = false;
 
             if (boatFeatureData.photonView.IsMine)
             {

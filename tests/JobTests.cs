@@ -174,6 +174,16 @@ namespace Bowser.RCVehicle.Tests
             Assert.Equal(RaceState.Finished, game.Race.raceState);
             Assert.Equal(0, game.Race.winnerBoatIndex);
             Assert.All(game.Feature.checkpointsNormalMode, gate => Assert.False(gate.animator.GetBool(show)));
+
+            // A guest waits for the host's answer and claims the win once.
+            using var guest = new Game();
+            guest.StartRace("race");
+            output = guest.Do("other 1 grab", "release", "grab 0", "wait 20");
+            for (var lap = 0; lap < 3; lap++)
+            {
+                output += guest.Do("gate 0 0", "gate 1 0", "gate 2 0", "gate 3 0");
+            }
+            Assert.Equal(1, Game.Count(output + guest.Do("wait 100"), "OnYouWonRace"));
         }
 
         [Fact]
@@ -225,8 +235,13 @@ namespace Bowser.RCVehicle.Tests
             Assert.Equal("20", game.Menu.timeLeftText.text);
             Assert.Equal(RaceState.Running, game.Race.raceState);
 
-            game.Do("wait 20100");
+            // The boat with the most points wins, not the player who asks first.
+            game.Boat(1).points = 5;
+            var output = game.Do("wait 20100");
             Assert.Equal(RaceState.Finished, game.Race.raceState);
+            Assert.Equal(1, game.Race.winnerBoatIndex);
+            Assert.DoesNotContain("OnYouWonRace", output);
+            Assert.Contains("Tracking.OnLostRace()", output);
         }
 
         [Fact]
