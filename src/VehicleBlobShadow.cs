@@ -40,8 +40,7 @@ namespace Bowser.RCVehicle
 
             // Copies the full boat tilt; the shadow is not projected flat.
             var shadowRotation          = myRigidbody.rotation;
-            // Ray length is fixed at 2 and does not follow maxDistance.
-            if (Physics.Raycast(boatPosition, Vector3.down, out RaycastHit hit, 2f, layerMask.value, QueryTriggerInteraction.Ignore))
+            if (Physics.Raycast(boatPosition, Vector3.down, out RaycastHit hit, maxDistance, layerMask.value, QueryTriggerInteraction.Ignore))
             {
                 shadowPosition          = hit.point;
                 myRenderer.enabled      = Vector3.SqrMagnitude(boatPosition - hit.point) > hideUnderDistance * hideUnderDistance;
