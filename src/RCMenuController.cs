@@ -94,6 +94,10 @@ namespace Bowser.RCVehicle
 
         public void End()
         {
+            data.raceNoramlModeButton.onClick.RemoveListener(OnStartRaceModeNormal);
+            data.raceOneRingModeButton.onClick.RemoveListener(OnStartRaceModeOneRing);
+            data.raceManyRingsModeButton.onClick.RemoveListener(OnStartRaceModeManyRings);
+            data.winNextButton.onClick.RemoveListener(OnFinishedRaceNextPressed);
             positionHandler.onLocalPlayerPositionChanged -= OnLocalPlayerPositionChanged;
         }
 

@@ -191,6 +191,8 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners += call;
 
+        public void RemoveListener(UnityAction call) => listeners -= call;
+
         public void Invoke() => listeners?.Invoke();
     }
 }
