@@ -115,13 +115,13 @@ namespace Bowser.RCVehicle
                         inputState.forward = leftTrigger;
                         // Reverse from the stick only counts while the trigger gives less than 0.1
                         // forward, so gas and reverse never both hold a value.
-                        inputState.reverse = controller.vehicle.physics.inputState.forward < 0.1f ? -leftStick.y : 0.0f;
+                        inputState.reverse = inputState.forward < 0.1f ? -leftStick.y : 0.0f;
                     }
                     else
                     {
                         inputState.steer = rightStick.x;
                         inputState.forward = rightTrigger;
-                        inputState.reverse = controller.vehicle.physics.inputState.forward < 0.1f ? -rightStick.y : 0.0f;
+                        inputState.reverse = inputState.forward < 0.1f ? -rightStick.y : 0.0f;
                     }
                     break;
                 }
@@ -131,12 +131,10 @@ namespace Bowser.RCVehicle
                     // The stick is read relative to the direction from the player's head to the
                     // boat: pushing away from yourself drives the boat away from you.
                     Transform headset = controller.grabbableData.locallyGrabbedBy.PlayerData.headset;
-                    Transform channelClosest = controller.vehicle.physics.myRigidbody.transform;
+                    Transform boatTransform = controller.vehicle.physics.myRigidbody.transform;
 
-                    Vector3 pointOfInterest = headset.position;
-                    Vector3 axis = channelClosest.position;
                     Vector2 awayFromUser;
-                    if (!TryFlattenAndNormalize(axis - pointOfInterest, out awayFromUser))
+                    if (!TryFlattenAndNormalize(boatTransform.position - headset.position, out awayFromUser))
                     {
                         // Leaves the last input in place when the head is almost straight above
                         // the boat or the boat is near vertical, because then the flattened
@@ -145,12 +143,12 @@ namespace Bowser.RCVehicle
                     }
 
                     Vector2 forward;
-                    if (!TryFlattenAndNormalize(channelClosest.forward, out forward))
+                    if (!TryFlattenAndNormalize(boatTransform.forward, out forward))
                     {
                         return;
                     }
                     Vector2 right;
-                    if (!TryFlattenAndNormalize(channelClosest.right, out right))
+                    if (!TryFlattenAndNormalize(boatTransform.right, out right))
                     {
                         return;
                     }
@@ -163,15 +161,15 @@ namespace Bowser.RCVehicle
                     // axis with the away-from-user direction.
                     Vector2 stickControllerSpace = stick.Rotate(angle - 90.0f);
                     // RCBoat forward with stick?
-                    float predot = Vector2.Dot(stickControllerSpace, forward);
+                    float forwardDot = Vector2.Dot(stickControllerSpace, forward);
                     // RCBoat turn with stick?
-                    float steerdot = Vector2.Dot(stickControllerSpace, right);
+                    float steerDot = Vector2.Dot(stickControllerSpace, right);
 
-                    inputState.steer = SignedPow(steerdot, controller.absoluteInputPower);
+                    inputState.steer = SignedPow(steerDot, controller.absoluteInputPower);
                     // Forward and reverse only ever take the positive part of the projection, so
                     // at most one is non-zero.
-                    inputState.forward = SignedPow(Mathf.Max(0.0f, predot), controller.absoluteInputPower);
-                    inputState.reverse = SignedPow(Mathf.Max(0.0f, -predot), controller.absoluteInputPower);
+                    inputState.forward = SignedPow(Mathf.Max(0.0f, forwardDot), controller.absoluteInputPower);
+                    inputState.reverse = SignedPow(Mathf.Max(0.0f, -forwardDot), controller.absoluteInputPower);
                     break;
                 }
             }
