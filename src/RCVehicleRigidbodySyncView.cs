@@ -117,8 +117,8 @@ namespace Bowser.RCVehicle
 
                 // floating value of seconds since last message
                 // should be 0...* (unless we get receive messages more than once a frame)
-                var timeSinceMessageMilliseconds = Mathf.Max(0f, (float) (PhotonNetwork.Time - latestMessageTime));
-                timeSinceSyncSmoothed.AddValue(timeSinceMessageMilliseconds);
+                var timeSinceMessageSeconds = Mathf.Max(0f, (float) (PhotonNetwork.Time - latestMessageTime));
+                timeSinceSyncSmoothed.AddValue(timeSinceMessageSeconds);
 
                 syncedPosition          = (Vector3)stream.ReceiveNext();
                 syncedVelocity          = (Vector3)stream.ReceiveNext();
@@ -170,8 +170,7 @@ namespace Bowser.RCVehicle
             }
 
             // Eases 20% toward the target each physics step.
-            var inter = currentPosition.HermiteLerp(targetPosition, positionInterpolation);
-            return inter;
+            return currentPosition.HermiteLerp(targetPosition, positionInterpolation);
         }
 
         private Quaternion GetInterpolatedRotation(float latencyInterpolation01)
@@ -185,9 +184,7 @@ namespace Bowser.RCVehicle
                 targetRotation = syncedRotation * Quaternion.Euler(0f, syncedAngularVelocityY * rotationPrediction.Lerp(latencyInterpolation01), 0f);
             }
 
-            var inter = Quaternion.Slerp(currentRotation, targetRotation, rotationInterpolation);
-
-            return inter;
+            return Quaternion.Slerp(currentRotation, targetRotation, rotationInterpolation);
         }
 
         #endregion Movement
