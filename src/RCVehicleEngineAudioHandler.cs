@@ -87,11 +87,9 @@ namespace Bowser.RCVehicle
 
                 if (vehicle.grabbable.IsLocallyGrabbed)
                 {
-                    var engineSoundSource = vehicle.input;
-
-                    vehicle.enginePowerForward = engineSoundSource.forward;
-                    vehicle.enginePowerReverse = engineSoundSource.reverse;
-                    vehicle.enginePowerX = engineSoundSource.steer;
+                    vehicle.enginePowerForward = vehicle.input.forward;
+                    vehicle.enginePowerReverse = vehicle.input.reverse;
+                    vehicle.enginePowerX = vehicle.input.steer;
                 }
 
                 UpdateEngineSound(vehicle);
@@ -101,11 +99,11 @@ namespace Bowser.RCVehicle
         private void UpdateEngineSound(RCVehicleEngineAudioData vehicle)
         {
             var index = vehicle.index;
-            var fPow = vehicle.enginePowerForward;
-            var rPow = vehicle.enginePowerReverse;
-            var sPow = vehicle.enginePowerX;
-            var isForward = fPow > speedThresholdConstant;
-            var isReverse = rPow > speedThresholdConstant;
+            var forwardPower = vehicle.enginePowerForward;
+            var reversePower = vehicle.enginePowerReverse;
+            var sidePower = vehicle.enginePowerX;
+            var isForward = forwardPower > speedThresholdConstant;
+            var isReverse = reversePower > speedThresholdConstant;
             float velocityMagnitude = 0;
 
             if (vehicle.grabbable.IsLocallyGrabbed)
@@ -164,7 +162,7 @@ namespace Bowser.RCVehicle
             }
 
             // Reverse start
-            if (reverseSoundOn[index] == false && isReverse && rPow > reversePowerPrevious[index])
+            if (reverseSoundOn[index] == false && isReverse && reversePower > reversePowerPrevious[index])
             {
                 audioTriggerHandler.OnStartReverseAcceleration(vehicle.transform, vehicle.audioIdentifier, velocityMagnitude);
                 hasCalledStopped[index] = false;
@@ -173,14 +171,14 @@ namespace Bowser.RCVehicle
             }
 
             // Reverse stop
-            if (reverseSoundOn[index] && isReverse == false && reversePowerPrevious[index] > 0 && reversePowerPrevious[index] > rPow)
+            if (reverseSoundOn[index] && isReverse == false && reversePowerPrevious[index] > 0 && reversePowerPrevious[index] > reversePower)
             {
                 audioTriggerHandler.OnStopReverseAcceleration(vehicle.transform, vehicle.audioIdentifier, velocityMagnitude);
                 reverseSoundOn[index] = false;
             }
 
             // Side acceleration
-            if (sideSoundOn[index] == false && isForward == false && isReverse == false && sPow != 0)
+            if (sideSoundOn[index] == false && isForward == false && isReverse == false && sidePower != 0)
             {
                 audioTriggerHandler.OnStartSideAcceleration(vehicle.transform, vehicle.audioIdentifier, velocityMagnitude);
                 hasCalledStopped[index] = false;
@@ -188,16 +186,16 @@ namespace Bowser.RCVehicle
                 sideSoundOn[index] = true;
             }
 
-            if (sideSoundOn[index] && sPow == 0 | isForward | isReverse)
+            if (sideSoundOn[index] && sidePower == 0 | isForward | isReverse)
             {
                 audioTriggerHandler.OnStopSideAcceleration(vehicle.transform, vehicle.audioIdentifier, velocityMagnitude);
                 zeroSpeedTimestamp[index] = PhotonNetwork.ServerTimestamp;
                 sideSoundOn[index] = false;
             }
 
-            forwardPowerPrevious[index] = fPow;
-            reversePowerPrevious[index] = rPow;
-            sidePowerPrevious[index] = sPow;
+            forwardPowerPrevious[index] = forwardPower;
+            reversePowerPrevious[index] = reversePower;
+            sidePowerPrevious[index] = sidePower;
 
             // Landing sound
             if (vehicle.physicsData.isGrounded && vehicle.physicsData.isGroundedPrevious == false)
