@@ -148,7 +148,7 @@ namespace Bowser.RCVehicle
                     // past that the curve is sampled beyond 1.
                     scale = (Time.time - scalingStartingTime) / settings.scaleUpTime;
                     scale = settings.scaleUpCurve.Evaluate(scale);
-                    UnityEngine.Vector3 scaleVector = Vector3.one * scale;
+                    Vector3 scaleVector = Vector3.one * scale;
                     for (int i = 0; i < vehicles.Count; i++)
                     {
                         vehicles[i].positionTextParent.transform.localScale = scaleVector;

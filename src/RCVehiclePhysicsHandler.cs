@@ -100,7 +100,7 @@ namespace Bowser.RCVehicle
             var velocityNormalized  = velocity.normalized;
             // Velocity scaled by how sideways it points (|cos| with right), not a projection onto
             // the right axis; it is zero when the boat is still because normalized returns zero.
-            var lateralVelocity     = velocity * Mathf.Abs(Vector3.Dot(velocityNormalized, vehicle.myRigidbody.transform.right));
+            var lateralVelocity     = velocity * Mathf.Abs(Vector3.Dot(velocityNormalized, boatRight));
 
             var force = Vector3.zero;
 
