@@ -28,21 +28,17 @@ namespace Bowser.RCVehicle
         {
             data.raceInfo = new RCRaceInfo();
 
-            // First, because its constructor creates the input states that the other handlers read.
             var vehiclePhysics = new List<RCVehiclePhysicsData>();
             foreach (var controller in data.rcControllers)
             {
                 vehiclePhysics.Add(controller.vehicle.physics);
-            }
-            physicsHandler = new RCVehiclePhysicsHandler(vehiclePhysics, data.raceInfo);
-
-            foreach (var controller in data.rcControllers)
-            {
                 foreach (var surfaceStateEffect in controller.vehicle.surfaceStateEffects)
                 {
                     controller.vehicle.physics.OnSurfaceStateChanged += surfaceStateEffect.OnSurfaceStateChanged;
                 }
             }
+            // First, because its constructor creates the input states that the other handlers read.
+            physicsHandler = new RCVehiclePhysicsHandler(vehiclePhysics, data.raceInfo);
 
             raceHandler = new RCRaceHandler(data.rcControllers, data, triggerHandler, playerManager, tracking);
             controllerHandler = new RCControllerHandler(data.rcControllers, movementManager, registerGrabbable, controllerAudioTrigger, raceHandler);
